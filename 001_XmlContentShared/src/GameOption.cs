@@ -153,7 +153,7 @@ namespace XmlContentShared
             /// The reader casts a stored Int32 to this enum, so inserting or reordering members
             /// changes how existing compiled content is understood.
             /// </summary>
-            None, GoToMenuScreenLayout, GoToPlayScreen, GoToScreenSizeScreen, Exit, ChangeStorageDevice, BuyGame, SignIn, GoToNetworkScreen
+            None, GoToMenuScreenLayout, GoToPlayScreen, GoToScreenSizeScreen, Exit, ChangeStorageDevice, BuyGame, SignIn, GoToNetworkScreen, Toggle_Setting, Navigate_Between_Options
         };
     }
 

@@ -90,6 +90,19 @@ namespace XmlContentShared
         }
 
         #endregion PROPERTIES
+
+        /// <summary>
+        /// Menu inputs, one bit each, so several can be held in one mask.
+        /// </summary>
+        public enum Action : uint
+        {
+            Up = 1,
+            Down = 2,
+            Left = 4,
+            Right = 8,
+            Accept = 16,
+            Back = 32
+        }
     }
 
 

@@ -113,7 +113,7 @@ namespace Bomber_Boing
 
             int[] bombCollide = new int[2];
 
-            if ((stage.Flags & (uint)Stage.flags.Planets) != 0)
+            if ((stage.Flags & (uint)Stage.StageFlags.BlockSides) != 0)
             {
                 // On planet stages the bomb bounces off the side edges instead of only wrapping.
                 if (position.X < 0 || position.X + (float)BombSize.Width > Stage.StageSize.Width)
@@ -224,11 +224,11 @@ namespace Bomber_Boing
                 explosionList.Add(expl = new Explosion(bombCollide[0], (int)(position.Y + Bomber.FrameSize.Height / 2), stage.ExplosionRange, bomber.Sprites[5]));
                 // Outside planet stages, an explosion crossing a side edge gets a copy on the
                 // opposite side so the wrap shows it whole.
-                if (expl.DrawingRange.X < 0 - Bomber.FrameSize.Width && (stage.Flags & (uint)Stage.flags.Planets) == 0)
+                if (expl.DrawingRange.X < 0 - Bomber.FrameSize.Width && (stage.Flags & (uint)Stage.StageFlags.BlockSides) == 0)
                 {
                     explosionList.Add(expl = new Explosion(bombCollide[0] + Stage.StageSize.Width + Bomber.FrameSize.Width, (int)(position.Y + Bomber.FrameSize.Height / 2), stage.ExplosionRange, bomber.Sprites[5]));
                 }
-                else if (expl.DrawingRange.X + expl.DrawingRange.Width >= Stage.StageSize.Width + Bomber.FrameSize.Width && (stage.Flags & (uint)Stage.flags.Planets) == 0)
+                else if (expl.DrawingRange.X + expl.DrawingRange.Width >= Stage.StageSize.Width + Bomber.FrameSize.Width && (stage.Flags & (uint)Stage.StageFlags.BlockSides) == 0)
                 {
                     explosionList.Add(expl = new Explosion(bombCollide[0] - Stage.StageSize.Width - Bomber.FrameSize.Width, (int)(position.Y + Bomber.FrameSize.Height / 2), stage.ExplosionRange, bomber.Sprites[5]));
                 }

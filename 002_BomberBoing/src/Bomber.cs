@@ -20,6 +20,15 @@ namespace Bomber_Boing
             Height = 68
         }
         
+        /// <summary>
+        /// The bomber's frame size as plain ints.
+        /// </summary>
+        public static class FrameSize
+        {
+            public const int Width = (int)BomberSize.Width;
+            public const int Height = (int)BomberSize.Height;
+        }
+
         private enum BomberSlip { 
             None=0,
             Left=1,
@@ -412,7 +421,7 @@ namespace Bomber_Boing
             }
 
             // Slip
-            if ((stage.Flags & (uint)Stage.StageFlags.Slip) > 0){
+            if ((stage.Flags & (uint)Stage.StageFlags.SlipperyFloor) > 0){
                 if (this.bOnFloor){                         
                     // The slip only happens while standing, and it pushes on at half speed in the
                     // last direction moved unless that direction is held.
@@ -429,14 +438,14 @@ namespace Bomber_Boing
             }
 
             // Keep the bomber inside the screen, Puzzle Bobble style
-            if ((stage.Flags & (UInt32)Stage.StageFlags.LeftRightEdge) > 0)
+            if ((stage.Flags & (UInt32)Stage.StageFlags.BlockSides) > 0)
             {
                 if (position.X < 0) position.X = 0;
                 else if (position.X + (int)BomberSize.Width > 32 * (int)BomberSize.Width) position.X = 31 * (int)BomberSize.Width;
             }
 
             // The auto jump (it jumps without pressing any button). Doesn't jump if there is a floor above (a stone) (of if it is reventado)
-            if ((stage.Flags & (UInt32)Stage.StageFlags.Jump) > 0)
+            if ((stage.Flags & (UInt32)Stage.StageFlags.FireFloor) > 0)
             {
                 if (!bJumping && bOnFloor && !bReventado && !piedraEncima(stage))
                 {

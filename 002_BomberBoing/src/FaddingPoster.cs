@@ -32,7 +32,7 @@ namespace Bomber_Boing
         private Cue sound;
 
         public FaddingPoster(Vector2 position, float scaleFrom, float scaleTo, int alphaFrom, int alphaTo, 
-                                 int numFramesToBegin, int numFramesAppear, int numFramesHold, Texture2D sprite, Cue sound)
+                                 int numFramesToBegin, int numFramesAppear, int numFramesHold, Texture2D sprite, Cue sound = null)
         {
             this.position = position;
             this.scale = scaleFrom;
@@ -111,7 +111,7 @@ namespace Bomber_Boing
         public void Draw(SpriteBatch spriteBatch)
         {
             // Drawn around its centre, so scaling keeps the image centred on position.
-            spriteBatch.Draw(sprite, position, null, new Color(255, 255, 255, (byte)alpha), 0, new Vector2(sprite.Width >> 1,
+            spriteBatch.Draw(sprite, position, null, Color.FromNonPremultiplied(255, 255, 255, (byte)alpha), 0, new Vector2(sprite.Width >> 1,
                                                            sprite.Height >> 1),
                                                             scale, SpriteEffects.None, 0);
         }

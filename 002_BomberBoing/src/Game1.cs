@@ -359,6 +359,9 @@ namespace Bomber_Boing
             graphics = new GraphicsDeviceManager(this);
             Content.RootDirectory = "Content";
 
+            // la Xbox 360 presenta a 1280x720 por defecto; MonoGame en escritorio no
+            graphics.PreferredBackBufferWidth = 1280;
+            graphics.PreferredBackBufferHeight = 720;
             graphics.PreferMultiSampling = false;
             graphics.SynchronizeWithVerticalRetrace = false;
             SignedInGamer.SignedIn += new EventHandler<SignedInEventArgs>(SignedInGamer_SignedIn);
@@ -590,20 +593,20 @@ namespace Bomber_Boing
             IsWidescreen = graphics.GraphicsDevice.CreationParameters.Adapter.IsWideScreen;
 
             // inicializo el buffer de color del escenario de juego
-            gameScreenBuffer = new RenderTarget2D(graphics.GraphicsDevice, (int)GameScreenSize.Width, (int)GameScreenSize.Height, 1, SurfaceFormat.Bgr32, MultiSampleType.None, 0);
+            gameScreenBuffer = new RenderTarget2D(graphics.GraphicsDevice, (int)GameScreenSize.Width, (int)GameScreenSize.Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
 
             // salgo si la salida de juego es standard
             if (graphics.GraphicsDevice.DisplayMode.Height == (int)480 && IsWidescreen)
             {
                 // si es 480p declaramos el buffer widescreen
-                bufferSDTV = new RenderTarget2D(graphics.GraphicsDevice, graphics.GraphicsDevice.Viewport.Height * 16 / 9, graphics.GraphicsDevice.Viewport.Height, 1, SurfaceFormat.Bgr32, MultiSampleType.None, 0);
+                bufferSDTV = new RenderTarget2D(graphics.GraphicsDevice, graphics.GraphicsDevice.Viewport.Height * 16 / 9, graphics.GraphicsDevice.Viewport.Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
             }
 
             // inicializo el buffer de profundidad del escenario de juego, que es el mismo que el de toda la aplicación, para no tener que cambiar constantemente de buffer de profundidad
             gameDepthStencilBuffer = new DepthStencilBuffer(graphics.GraphicsDevice, gameScreenBuffer.Width, gameScreenBuffer.Height, graphics.GraphicsDevice.DepthStencilBuffer.Format, MultiSampleType.None, 0);
 
             // inicializo el buffer de color del interfaz gráfico de juego
-            layoutScreenBuffer = new RenderTarget2D(graphics.GraphicsDevice, (int)LayoutScreenSize.Width, (int)LayoutScreenSize.Height, 1, SurfaceFormat.Bgr32, MultiSampleType.None, 0);
+            layoutScreenBuffer = new RenderTarget2D(graphics.GraphicsDevice, (int)LayoutScreenSize.Width, (int)LayoutScreenSize.Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
 
             // guardo el factor de escala del buffer de juego
             fBufferScaleFactor = (float)graphics.GraphicsDevice.Viewport.Height / (float)GameScreenSize.Height;

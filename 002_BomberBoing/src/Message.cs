@@ -31,6 +31,14 @@ namespace Bomber_Boing
             this.data = data;
         }
 
+        /// <summary>
+        /// A message whose type needs no data.
+        /// </summary>
+        public Message(MessageType type)
+            : this(type, null)
+        {
+        }
+
         public MessageType Type
         {
             get

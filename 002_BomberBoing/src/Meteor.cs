@@ -91,11 +91,11 @@ namespace Bomber_Boing
                 explosionList.Add(expl = new Explosion(meteorCollide[0], (int)(position.Y + 45 / 2), stage.ExplosionRange, explosionSprite));
                 // Outside planet stages, a copy of the explosion is added on the opposite side
                 // when it crosses an edge.
-                if (expl.DrawingRange.X < 0 - 45 && (stage.Flags & (uint)Stage.flags.Planets) == 0)
+                if (expl.DrawingRange.X < 0 - 45 && (stage.Flags & (uint)Stage.StageFlags.BlockSides) == 0)
                 {
                     explosionList.Add(expl = new Explosion(meteorCollide[0] + Stage.StageSize.Width + 45, (int)(position.Y + 45 / 2), stage.ExplosionRange, explosionSprite));
                 }
-                else if (expl.DrawingRange.X + expl.DrawingRange.Width >= Stage.StageSize.Width + 45 && (stage.Flags & (uint)Stage.flags.Planets) == 0)
+                else if (expl.DrawingRange.X + expl.DrawingRange.Width >= Stage.StageSize.Width + 45 && (stage.Flags & (uint)Stage.StageFlags.BlockSides) == 0)
                 {
                     explosionList.Add(expl = new Explosion(meteorCollide[0] - Stage.StageSize.Width - 45, (int)(position.Y + 45 / 2), stage.ExplosionRange, explosionSprite));
                 }

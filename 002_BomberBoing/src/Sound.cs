@@ -32,9 +32,9 @@ namespace Bomber_Boing
                 audioEngine = new AudioEngine(AudioEngineFileName);
                 waveBank = new WaveBank(audioEngine, WaveBankFileName);
                 soundBank = new SoundBank(audioEngine, SoundBankFileName);
-                // Music is streamed from its own wave bank with an offset of 0 and a packet size
-                // of 16.
-                musicWaveBank = new WaveBank(audioEngine, WaveMusicFileName, 0, 16);
+                // Music has its own wave bank, loaded whole: MonoGame does not stream XACT wave
+                // banks on this platform.
+                musicWaveBank = new WaveBank(audioEngine, WaveMusicFileName);
                 // 16 es igual al parámetro de prefetchSampleCount definido en el xgs
                 // (alg. 1/4 seg de música por cada streaming buffer).
                 // Ponemos el música a parte para evitar problemas

@@ -72,6 +72,15 @@ namespace Bomber_Boing
 
         }
 
+        /// <summary>
+        /// The play field, in pixels, as plain ints.
+        /// </summary>
+        public static class StageSize
+        {
+            public const int Width = (int)Game1.GameScreenSize.Width;
+            public const int Height = (int)Game1.GameScreenSize.Height;
+        }
+
         public Stage(int number, Game1 game)
         {
             // Numbers outside 1..30 throw, so every later stage check can assume a valid stage.

@@ -343,14 +343,14 @@ namespace Bomber_Boing.Screens
                         game.Session.Dispose();
                         game.Session = null;
                     }
-                    DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Start");
+                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Start");
                     game.JoinInvite = false;
                 }
                 if (game.JoinInvite)
                 {
                     try
                     {
-                        DoAction(GameOption.OptionActions.Change_Screen, "Network");
+                        DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network");
                         this.HookSessionEvents();
                         game.SetPresenceMode(GamerPresenceMode.WaitingInLobby);
                         game.Session.Update();
@@ -366,7 +366,7 @@ namespace Bomber_Boing.Screens
                             game.Session.Dispose();
                             game.Session = null;
                         }
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Start");
+                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Start");
                     }
 
                     game.JoinInvite = false;
@@ -455,7 +455,7 @@ namespace Bomber_Boing.Screens
                 }
                 else
                 {
-                    DoAction(GameOption.OptionActions.Change_Screen, "Main");
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                     return;
                 }
             }
@@ -602,7 +602,7 @@ namespace Bomber_Boing.Screens
                             // se han desconectado jugadores
                             game.ErrorCode = Game1.GameErrorCode.SessionEnded;
                             state = State.None;
-                            DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Main");
+                            DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                             if (game.Session != null)
                             {
                                 game.Session.Dispose();
@@ -632,7 +632,7 @@ namespace Bomber_Boing.Screens
                             szCurrentMenu = "Scenario Selection";
                             menuOptions["Scenario Selection"].Options[0].ValueSelected = MenuScreen.networkProperties[(int)MenuScreen.SessionProperty.ScenarioSelected].Value;
                         }
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.START, null);
+                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToPlayScreen, null);
                         state = State.NetworkBegin;
                     }
                 }
@@ -679,7 +679,7 @@ namespace Bomber_Boing.Screens
                             game.Session = null;
                         }
                         ShowError(Game1.GameErrorCode.SessionTimeout);
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Main");
+                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                         state = State.None;
                     }
                 }
@@ -691,7 +691,7 @@ namespace Bomber_Boing.Screens
             {
                 Back();
                 MenuScreen.mainPlayerIndex = null;
-                DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Start");
+                DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Start");
                 return;
             }
             // While the system Guide is open, menu input is ignored, but the session is still
@@ -825,7 +825,7 @@ namespace Bomber_Boing.Screens
                 }
                 catch (Exception)
                 {
-                    DoAction(GameOption.OptionActions.Change_Screen, "Network Error");
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network Error");
                     return;
                 }
             }
@@ -871,7 +871,7 @@ namespace Bomber_Boing.Screens
                 }
                 catch (Exception)
                 {
-                    DoAction(GameOption.OptionActions.Change_Screen, "Network Error");
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network Error");
                 }
             }
         }
@@ -911,7 +911,7 @@ namespace Bomber_Boing.Screens
                 }
                 catch (Exception)
                 {
-                    DoAction(GameOption.OptionActions.Change_Screen, "Network Error");
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network Error");
                     return;
                 }
             }
@@ -931,7 +931,7 @@ namespace Bomber_Boing.Screens
                         {
                             ShowError(Game1.GameErrorCode.SessionNotFound);
                             state = State.None;
-                            DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Network Menu");
+                            DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Network Menu");
                         }
                         return;
                     }
@@ -943,7 +943,7 @@ namespace Bomber_Boing.Screens
                 }
                 catch (Exception)
                 {
-                    DoAction(GameOption.OptionActions.Change_Screen, "Network Error");
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network Error");
                     return;
                 }
             }
@@ -979,7 +979,7 @@ namespace Bomber_Boing.Screens
                     {
                         ShowError(Game1.GameErrorCode.SessionCouldNotJoin);
                         state = State.None;
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Network Menu");
+                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Network Menu");
                     }
                     return;
                 }
@@ -1054,7 +1054,7 @@ namespace Bomber_Boing.Screens
                     new Rectangle((int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).X - 10,
                     (int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).Y,
                     (int)this.font.MeasureString(this.currentScreen.Options[this.currentScreen.OptionSelected].GetText()).X + 20,
-                    (int)this.font.MeasureString(this.currentScreen.Options[this.currentScreen.OptionSelected].GetText()).Y), new Color(255, 255, 255, optionMarkAlpha));
+                    (int)this.font.MeasureString(this.currentScreen.Options[this.currentScreen.OptionSelected].GetText()).Y), Color.FromNonPremultiplied(255, 255, 255, optionMarkAlpha));
                 // Two animated bombs frame the highlighted option: one just left of it and one
                 // past its right edge. Width >> 2 is one cell of the 4-column sheet.
                 game.SpriteBatch.Draw(bombSprite,
@@ -1281,7 +1281,7 @@ namespace Bomber_Boing.Screens
             }
             switch (action)
             {
-                case GameOption.OptionActions.Change_Screen:
+                case GameOption.OptionActions.GoToMenuScreenLayout:
                     if (actionDescription == "Network")
                     {
                         // Going online needs at least one local profile. That profile must not be
@@ -1306,7 +1306,7 @@ namespace Bomber_Boing.Screens
                     if (Guide.IsTrialMode && actionDescription == "Network Menu")
                     {
                         this.game.State = Game1.GameState.Menu;
-                        DoAction(GameOption.OptionActions.Change_Screen, "Trial Network Warning");
+                        DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Trial Network Warning");
                         return;
                     }
                     // Opening "Controllers" copies the current mapping and clears the three new
@@ -1328,7 +1328,7 @@ namespace Bomber_Boing.Screens
                     break;
                 case GameOption.OptionActions.Navigate_Between_Options:
                     break;
-                case GameOption.OptionActions.Create_Network_Session:
+                case GameOption.OptionActions.GoToNetworkScreen:
                     // Every network entry re-arms the 3 s ready pause used after the session
                     // starts playing.
                     readyCounter = readyCount;
@@ -1352,9 +1352,9 @@ namespace Bomber_Boing.Screens
                         default:
                             return;
                     }
-                    DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Network");
+                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Network");
                     break;
-                case GameOption.OptionActions.Preview_Change:
+                case GameOption.OptionActions.GoToScreenSizeScreen:
                     {
                         ScreenSizeScreenData data = new ScreenSizeScreenData();
                         data.font = this.font;
@@ -1368,7 +1368,7 @@ namespace Bomber_Boing.Screens
                         Game1.mutexMessages.ReleaseMutex();
                     }
                     break;
-                case GameOption.OptionActions.START:
+                case GameOption.OptionActions.GoToPlayScreen:
                     // Next(1, 5) picks bgm1 to bgm4. The upper bound is exclusive.
                     game.GameMusic = "bgm" + game.RandomNumber.Next(1, 5);
                     if (game.Session == null)
@@ -1402,11 +1402,11 @@ namespace Bomber_Boing.Screens
                         {
                             if (this.menuOptions["Main"].Options[0].ValueSelected == 0)
                             {
-                                this.DoAction(GameOption.OptionActions.Change_Screen, "Trial World Match Warning");
+                                this.DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Trial World Match Warning");
                             }
                             else
                             {
-                                this.DoAction(GameOption.OptionActions.Change_Screen, "Scenario Selection");
+                                this.DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Scenario Selection");
                             }
                         }
                         else if (this.szCurrentMenu == "Scenario Selection")
@@ -1416,7 +1416,7 @@ namespace Bomber_Boing.Screens
                             // (13 to 15) is the last one allowed and scenario 5 would start at 16.
                             if (this.currentScreen.Options[0].ValueSelected * 3 + 1 > 15)
                             {
-                                this.DoAction(GameOption.OptionActions.Change_Screen, "Trial Scenario Selection Warning");
+                                this.DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Trial Scenario Selection Warning");
                             }
                             else
                             {
@@ -1460,7 +1460,7 @@ namespace Bomber_Boing.Screens
                                 }
                                 else
                                 {
-                                    DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Scenario Selection");
+                                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Scenario Selection");
                                 }
                                 break;
                             case "Scenario Selection":
@@ -1478,7 +1478,7 @@ namespace Bomber_Boing.Screens
                         }
                     }
                     break;
-                case global::XmlContentShared.GameOption.OptionActions.QUIT:
+                case global::XmlContentShared.GameOption.OptionActions.Exit:
                     if (!Guide.IsVisible)
                     {
                         try
@@ -1500,7 +1500,7 @@ namespace Bomber_Boing.Screens
                         }
                     }
                     break;
-                case global::XmlContentShared.GameOption.OptionActions.SELECT_STORAGE_DEVICE:
+                case global::XmlContentShared.GameOption.OptionActions.ChangeStorageDevice:
                     if (!Guide.IsVisible)
                     {
                         try
@@ -1512,8 +1512,8 @@ namespace Bomber_Boing.Screens
                         }
                     }
                     break;
-                case global::XmlContentShared.GameOption.OptionActions.BUY:
-                    DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Main");
+                case global::XmlContentShared.GameOption.OptionActions.BuyGame:
+                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                     if (!Guide.IsVisible)
                     {
                         try
@@ -1522,14 +1522,14 @@ namespace Bomber_Boing.Screens
                         }
                         catch (Exception)
                         {
-                            DoAction(GameOption.OptionActions.Change_Screen, "Buying Error");
+                            DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Buying Error");
                         }
                     }
                     break;
-                case global::XmlContentShared.GameOption.OptionActions.SIGN_IN:
+                case global::XmlContentShared.GameOption.OptionActions.SignIn:
                     if (szCurrentMenu != "Network Menu")
                     {
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Main");
+                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                     }
                     if (!Guide.IsVisible)
                     {
@@ -1539,7 +1539,7 @@ namespace Bomber_Boing.Screens
                         }
                         catch (Exception)
                         {
-                            DoAction(GameOption.OptionActions.Change_Screen, "Network Error");
+                            DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network Error");
                         }
                     }
                     break;
@@ -1605,7 +1605,7 @@ namespace Bomber_Boing.Screens
                         EndShowErrorMessage,
                         null);
                     // The screen change happens only when the box was actually opened.
-                    DoAction(GameOption.OptionActions.Change_Screen, "Main");
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                     state = State.None;
                 }
                 catch (Exception)
@@ -1765,7 +1765,7 @@ namespace Bomber_Boing.Screens
                 game.Session.Dispose();
                 game.Session = null;
                 game.SetPresenceMode(GamerPresenceMode.AtMenu);
-                DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Network Menu");
+                DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Network Menu");
                 state = State.None;
             }
             else if (szCurrentMenu == "Options")
@@ -1783,7 +1783,7 @@ namespace Bomber_Boing.Screens
                 }
                 else
                 {
-                    DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Main");
+                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                     state = State.None;
                 }
             }
@@ -1806,7 +1806,7 @@ namespace Bomber_Boing.Screens
                         game.PlayerControllers.Add(playerControllersCurrent[i]);
                     }
                 }
-                DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Options");
+                DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Options");
                 state = State.None;
             }
             else if (szCurrentMenu == "Start")
@@ -1816,7 +1816,7 @@ namespace Bomber_Boing.Screens
             }
             else
             {
-                DoAction(global::XmlContentShared.GameOption.OptionActions.Change_Screen, "Main");
+                DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                 state = State.None;
             }
         }
