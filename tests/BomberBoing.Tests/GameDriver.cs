@@ -25,11 +25,18 @@ namespace BomberBoing.Tests
 
         public string Storage { get; private set; }
 
+        /// <summary>
+        /// What the guide printed on the console.
+        /// </summary>
+        public StringWriter Output { get; private set; }
+
         public GameDriver(string storage = null, string consoleInput = "")
         {
             Storage = storage ?? Directory.CreateTempSubdirectory("bomberboing").FullName;
             Environment.SetEnvironmentVariable("BOMBERBOING_STORAGE", Storage);
             Console.SetIn(new StringReader(consoleInput));
+            Output = new StringWriter();
+            Console.SetOut(Output);
             MenuScreen.mainPlayerIndex = null;
             for (PlayerIndex index = PlayerIndex.One; index <= PlayerIndex.Three; index++)
                 Release(index);
@@ -100,26 +107,55 @@ namespace BomberBoing.Tests
         public string CurrentMenu { get { return Field<string>(Menu, "szCurrentMenu"); } }
 
         /// <summary>
-        /// Moves the cursor to the option with that action and description, then accepts it.
+        /// Moves the cursor down to the option with that text.
         /// </summary>
-        public void Choose(string text)
+        public void Select(string text)
         {
             XmlContentShared.MenuScreenLayout screen = Field<XmlContentShared.MenuScreenLayout>(Menu, "currentScreen");
             int target = screen.Options.FindIndex(option => option.Text == text);
             Assert.True(target >= 0, "no option " + text + " on " + CurrentMenu);
             while (screen.OptionSelected != target)
                 Press(PlayerIndex.One, Buttons.DPadDown);
+        }
+
+        /// <summary>
+        /// Selects the option with that text and accepts it.
+        /// </summary>
+        public void Choose(string text)
+        {
+            Select(text);
             Press(PlayerIndex.One, Buttons.A);
+        }
+
+        /// <summary>
+        /// True once the game has asked to close.
+        /// </summary>
+        public bool ExitRequested
+        {
+            get
+            {
+                object platform = typeof(Microsoft.Xna.Framework.Game).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                    .First(member => member.FieldType.Name == "GamePlatform").GetValue(Game);
+                return Field<bool>(Game, "_shouldExit") || Field<int>(platform, "_isExiting") > 0;
+            }
         }
 
         public static T Field<T>(object target, string name)
         {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+            Type type = target.GetType();
+            FieldInfo field = null;
+            for (; field == null; type = type.BaseType)
+                field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            return (T)field.GetValue(target);
         }
 
         public void Dispose()
         {
-            Game.Dispose();
+            // only one game runs in a real process: the next test's game gets the invites
+            Microsoft.Xna.Framework.Net.NetworkSession.InviteAccepted -= Game.NetworkSession_InviteAccepted;
+            if (Game.Session != null)
+                Game.Session.Dispose();
+            // the game itself is left: disposing it would shut MonoGame's sound down for the next one
         }
     }
 }
