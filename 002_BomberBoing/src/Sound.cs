@@ -35,8 +35,6 @@ namespace Bomber_Boing
                 // Music has its own wave bank, loaded whole: MonoGame does not stream XACT wave
                 // banks on this platform.
                 musicWaveBank = new WaveBank(audioEngine, WaveMusicFileName);
-                // 16 es igual al parámetro de prefetchSampleCount definido en el xgs
-                // (alg. 1/4 seg de música por cada streaming buffer).
                 // Ponemos el música a parte para evitar problemas
                 musicSoundBank = new SoundBank(audioEngine, SoundMusicFileName);
                 audioEngine.Update();

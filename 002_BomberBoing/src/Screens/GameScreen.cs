@@ -146,7 +146,9 @@ namespace Bomber_Boing.Screens
                 // the session handlers may have ended the game
                 if (game.Session == null || game.State != Game1.GameState.Playing)
                     return;
-                ReceivePackets();
+                // what comes after the round is over is for the next round's screen
+                if (state != RoundState.RoundOver)
+                    ReceivePackets();
             }
 
             if (posters.Count > 0)
@@ -355,6 +357,9 @@ namespace Bomber_Boing.Screens
                         continue;
                     PacketReader reader = game.NetworkReader;
                     Game1.PacketType type = (Game1.PacketType)reader.ReadByte();
+                    // before play only the floor counts: the rest is left from the last round
+                    if (state == RoundState.Starting && type != Game1.PacketType.StageFloorInit)
+                        continue;
                     switch (type)
                     {
                         case Game1.PacketType.StageFloorInit:
@@ -387,7 +392,8 @@ namespace Bomber_Boing.Screens
                             uint id = reader.ReadUInt32();
                             remoteBombs.RemoveAll(remote => remote.ID == id);
                             meteors.RemoveAll(remote => remote.ID == id);
-                            int y0 = (int)(position.Y + Bomber.FrameSize.Height / 2);
+                            int half = (type == Game1.PacketType.BombExplode ? Bomber.FrameSize.Height : (int)Meteor.MeteorSize.Height) / 2;
+                            int y0 = (int)(position.Y + half);
                             stage.ExplodeFloor(coordCollide / 45, y0 / 45);
                             explosions.Add(new Explosion(coordCollide, y0, stage.ExplosionRange, game.Sprites[(int)Game1.SpritesIndex.Explosion]));
                             break;
