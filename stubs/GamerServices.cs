@@ -60,11 +60,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         public string Gamertag { get; protected set; }
 
         public object Tag { get; set; }
-
-        public override string ToString()
-        {
-            return Gamertag;
-        }
     }
 
     /// <summary>

@@ -13,20 +13,14 @@ namespace Microsoft.Xna.Framework.Graphics
 
     /// <summary>
     /// A depth-stencil buffer description. MonoGame keeps the depth buffer inside each render
-    /// target, so this only carries its size and format.
+    /// target, so this only carries its format.
     /// </summary>
     public class DepthStencilBuffer
     {
         public DepthStencilBuffer(GraphicsDevice graphicsDevice, int width, int height, DepthFormat format, MultiSampleType multiSampleType, int multiSampleQuality)
         {
-            Width = width;
-            Height = height;
             Format = format;
         }
-
-        public int Width { get; private set; }
-
-        public int Height { get; private set; }
 
         public DepthFormat Format { get; private set; }
     }

@@ -192,8 +192,6 @@ namespace Microsoft.Xna.Framework.Net
         {
         }
 
-        public int Length { get { return (int)BaseStream.Length; } }
-
         public void Write(Vector2 value)
         {
             Write(value.X);
@@ -216,10 +214,6 @@ namespace Microsoft.Xna.Framework.Net
             : base(new MemoryStream())
         {
         }
-
-        public int Length { get { return (int)BaseStream.Length; } }
-
-        public int Position { get { return (int)BaseStream.Position; } }
 
         public Vector2 ReadVector2()
         {
@@ -403,8 +397,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public bool IsHost { get; private set; }
 
-        public bool IsDisposed { get; private set; }
-
         public ReadOnlyCollection<NetworkGamer> AllGamers { get { return allGamers.AsReadOnly(); } }
 
         public ReadOnlyCollection<LocalNetworkGamer> LocalGamers { get { return localGamers.AsReadOnly(); } }
@@ -517,9 +509,8 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         public void Dispose()
         {
-            if (IsDisposed)
+            if (!Shared.Views.Contains(this))
                 return;
-            IsDisposed = true;
             events.Clear();
             Shared.Views.Remove(this);
             foreach (LocalNetworkGamer gamer in localGamers)
