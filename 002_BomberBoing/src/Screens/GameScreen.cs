@@ -46,7 +46,7 @@ namespace Bomber_Boing.Screens
         // last input sent for each remote bomber
         private uint[] remoteInput = new uint[3];
 
-        // name shown under the Wins layout, or null for a draw
+        // name shown under the poster: the round's winner, or who made a request; null for none
         private string winnerName;
 
         // a client waits for the host's floor before playing
