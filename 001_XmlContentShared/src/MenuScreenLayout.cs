@@ -85,7 +85,7 @@ namespace XmlContentShared
             {
                 optionSelected = value;
                 if (optionSelected >= menuOptions.Count) optionSelected = 0;
-                else if (optionSelected < 0) optionSelected = (menuOptions.Count - 1);
+                else if (optionSelected < 0) optionSelected = Math.Max(0, menuOptions.Count - 1);
             }
         }
 
