@@ -94,10 +94,17 @@ namespace Microsoft.Xna.Framework.Net
         public QualityOfService QualityOfService { get; private set; }
     }
 
-    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>
+    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
     {
         internal AvailableNetworkSessionCollection(IList<AvailableNetworkSession> sessions)
             : base(sessions)
+        {
+        }
+
+        /// <summary>
+        /// The search holds nothing in-process, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
         {
         }
     }

@@ -139,17 +139,16 @@ namespace Bomber_Boing
         {
             int column, row;
 
-            // The offset shifts the frame used for the row only; the column below uses
-            // currentFrame without the offset.
+            // The offset shifts the frame used for both the row and the column.
             row = (currentFrame + currentFrameOffset) / columns; // Integer division truncates the number ...
             if (row == 0)
             {
-                column = currentFrame;
+                column = currentFrame + currentFrameOffset;
             }
             else
             {
                 // It selects the column ...
-                column = currentFrame % (row * columns);
+                column = (currentFrame + currentFrameOffset) % (row * columns);
             }
             row *= drawSize[1]; // and adapt to the real row
             column *= drawSize[0]; // and adapt to the real column
@@ -164,12 +163,12 @@ namespace Bomber_Boing
                 bLoop = true;
             }
             // Moves one frame toward the next key frame, so sequences may run backwards as well as
-            // forwards.
+            // forwards; a frame already on the key frame stays.
             if (currentFrame < sequence[currentSequence][offset])
             {
                 currentFrame++;
             }
-            else
+            else if (currentFrame > sequence[currentSequence][offset])
             {
                 currentFrame--;
             }

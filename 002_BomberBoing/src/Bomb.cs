@@ -60,7 +60,8 @@ namespace Bomber_Boing
             }
             if (down)
             {
-                move.Y = fSpeedDown;
+                // Negative, as Update subtracts move.Y: a bomb thrown down starts falling at once.
+                move.Y = -fSpeedDown;
             }
             else
             {

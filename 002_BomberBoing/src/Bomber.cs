@@ -591,6 +591,7 @@ namespace Bomber_Boing
                                                                             new InGameNetworkMessage.VirtualBomb(position,
                                                                                                                 true, false, uid)));
                         }
+                        shootBombCounter = shootBombDelay;
 
 
                     }
@@ -617,6 +618,7 @@ namespace Bomber_Boing
                                                                             new InGameNetworkMessage.VirtualBomb(position,
                                                                                                                 false, false, uid)));
                         }
+                        shootBombCounter = shootBombDelay;
                     }
                 }
             }

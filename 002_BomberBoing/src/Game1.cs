@@ -865,15 +865,15 @@ namespace Bomber_Boing
             {
                 try
                 {
-                    StorageContainer storageContainer = Storage.OpenContainer("Bomber Boing");
+                    using StorageContainer storageContainer = Storage.OpenContainer("Bomber Boing");
 
                     string pathFile = Path.Combine(storageContainer.Path, "options.sav");
 
                     if (File.Exists(pathFile))
                     {
                         // lo abrimos
-                        FileStream fileStream = File.Open(pathFile, FileMode.Open);
-                        BinaryReader binaryReader = new BinaryReader(fileStream);
+                        using FileStream fileStream = File.Open(pathFile, FileMode.Open);
+                        using BinaryReader binaryReader = new BinaryReader(fileStream);
 
                         // The read order must match the write order in SaveOptions: two offsets,
                         // volume, language, then three controller numbers. A shorter file throws
@@ -922,14 +922,14 @@ namespace Bomber_Boing
 
                 // si tenemos los datos
                 // abrimos el apartado sleep para los datos del juego
-                StorageContainer storageContainer = Storage.OpenContainer("Bomber Boing");
+                using StorageContainer storageContainer = Storage.OpenContainer("Bomber Boing");
 
                 string pathFile = Path.Combine(storageContainer.Path, "options.sav");
 
                 // OpenOrCreate does not truncate the file, but every save writes the same seven
                 // Int32 values, so an existing file is fully overwritten.
-                FileStream fileStream = File.Open(pathFile, FileMode.OpenOrCreate);
-                BinaryWriter binaryWriter = new BinaryWriter(fileStream);
+                using FileStream fileStream = File.Open(pathFile, FileMode.OpenOrCreate);
+                using BinaryWriter binaryWriter = new BinaryWriter(fileStream);
 
                 binaryWriter.Write(gameBufferLocationOffset[0]);
                 binaryWriter.Write(gameBufferLocationOffset[1]);
@@ -1191,7 +1191,7 @@ namespace Bomber_Boing
                 // limpiamos las listas de bombers de cada jugador
                 ResetFreeBombers();
                 // mostramos la pantalla de error
-                if (messages.Count < 1 || (messages.Count > 1 && messages[messages.Count - 1].Type != Message.MessageType.MenuScreen))
+                if (messages.Count < 1 || (messages.Count > 0 && messages[messages.Count - 1].Type != Message.MessageType.MenuScreen))
                 {
                     mutexMessages.WaitOne();
                     messages.Add(new Message(Message.MessageType.MenuScreen, null));
@@ -1245,7 +1245,7 @@ namespace Bomber_Boing
                 }
 
                 // mostramos la pantalla de error
-                if (messages.Count < 1 || (messages.Count > 1 && messages[messages.Count - 1].Type != Message.MessageType.MenuScreen))
+                if (messages.Count < 1 || (messages.Count > 0 && messages[messages.Count - 1].Type != Message.MessageType.MenuScreen))
                 {
                     mutexMessages.WaitOne();
                     messages.Add(new Message(Message.MessageType.MenuScreen, null));
@@ -1320,7 +1320,8 @@ namespace Bomber_Boing
 
                 // Joins the first SystemLink session found. With no sessions, the index throws and
                 // the join error code is set.
-                networkSession = NetworkSession.Join(availableSessions[0]);
+                using (availableSessions)
+                    networkSession = NetworkSession.Join(availableSessions[0]);
             }
             catch (Exception)
             {

@@ -131,6 +131,7 @@ namespace Bomber_Boing
                             audioEngine.Update();
                             Thread.Sleep(1);
                         }
+                        music[(int)PlayMusicMode.Stop].Dispose();
                         music[(int)PlayMusicMode.Stop] = null;
                     }
                     break;
@@ -146,6 +147,7 @@ namespace Bomber_Boing
                             audioEngine.Update();
                             Thread.Sleep(1);
                         }
+                        music[(int)PlayMusicMode.Stop].Dispose();
                         music[(int)PlayMusicMode.Stop] = null;
                     }
                     break;
@@ -191,6 +193,7 @@ namespace Bomber_Boing
                         audioEngine.Update();
                         Thread.Sleep(1);
                     }
+                    music[index].Dispose();
                     music[index] = null;
                 }
             }

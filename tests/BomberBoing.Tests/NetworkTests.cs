@@ -104,6 +104,17 @@ namespace BomberBoing.Tests
                 MatchTests.KeepOnly(driver.Game.Stage, 1);
                 driver.Until(() => driver.Game.Stage.Number == 2);
                 Assert.Equal(1, driver.Game.Bombers[1].Victorias);
+
+                // the host keeps the session through the victory screen and ends it on leaving
+                MatchTests.WaitForPlay(driver);
+                driver.Game.playStageRange[1] = 2;
+                MatchTests.KeepOnly(driver.Game.Stage, 1);
+                driver.Until(() => driver.Screen<VictoryScreen>() != null);
+                Assert.NotNull(driver.Game.Session);
+                driver.Frames(180);
+                driver.Press(PlayerIndex.One, Buttons.A);
+                driver.Until(() => driver.Menu != null, 200);
+                Assert.Null(driver.Game.Session);
             }
         }
 

@@ -165,6 +165,8 @@ namespace BomberBoing.Tests
                 Assert.Equal(InGameNetworkMessage.MessageType.FireBomb, messages[0].Type);
 
                 Bomb bomb = bomber.bombs[0];
+                bomb.Update(stage, explosions, driver.Game.Sound, false, messages);
+                Assert.True(bomb.Position.Y > bomber.Position.Y);
                 for (int i = 0; i < 60 && bomb.IsAlive; i++)
                     bomb.Update(stage, explosions, driver.Game.Sound, false, messages);
                 Assert.Empty(bomber.bombs);
@@ -172,6 +174,20 @@ namespace BomberBoing.Tests
                 Assert.Equal(InGameNetworkMessage.MessageType.BombExplode, messages[1].Type);
                 Assert.Contains(Enumerable.Range(0, 32), x => stage.floor[x, 20] == 0);
             }
+        }
+
+        [Fact]
+        public void AnimationsShiftWholeRowsAndStayOnASingleKeyFrame()
+        {
+            // a sheet of 4 by 3 cells of 16 pixels
+            AnimSprite sprite = new AnimSprite(64, 48, 4, 3, new List<int[]> { new[] { 4, 7 }, new[] { 2 } });
+            sprite.CurrentFrameOffSet = 4;
+            Assert.Equal(new Rectangle(0, 32, 16, 16), sprite.Update());
+
+            sprite.CurrentFrameOffSet = 0;
+            sprite.CurrentSequence = 1;
+            sprite.Update();
+            Assert.Equal(new Rectangle(32, 0, 16, 16), sprite.Update());
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -355,6 +356,7 @@ namespace Bomber_Boing.Screens
                         game.SetPresenceMode(GamerPresenceMode.WaitingInLobby);
                         game.Session.Update();
                         timeOutCounter = timeOut;
+                        readyCounter = readyCount;
                         state = State.WaitingID;
                     }
                     catch (Exception)
@@ -1013,6 +1015,8 @@ namespace Bomber_Boing.Screens
                     {
                         this.joinSessionFail.Add(joinSession);
                         minPing = TimeSpan.MaxValue;
+                        // the next try goes to a session that has not refused yet
+                        joinSession = availableSessions.FirstOrDefault(session => !joinSessionFail.Contains(session));
                         return;
                     }
                     this.HookSessionEvents();

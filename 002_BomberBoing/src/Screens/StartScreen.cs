@@ -22,6 +22,7 @@ namespace Bomber_Boing.Screens
         private Texture2D[] logos;
         private Texture2D loading;
         private bool bStorageSelected;
+        private bool bOptionsLoaded;
         private Viewport viewport;
         private List<FaddingPoster> posters = new List<FaddingPoster>();
 
@@ -111,7 +112,7 @@ namespace Bomber_Boing.Screens
 
             // This condition stays true on later frames, so the MenuScreen message and the
             // InviteAccepted handler can be added again each frame until the screen is removed.
-            if (game.MainContentLoaded && bStorageSelected && posters.Count < 1 && !Guide.IsVisible)
+            if (game.MainContentLoaded && bOptionsLoaded && posters.Count < 1 && !Guide.IsVisible)
             {
                 Game1.mutexMessages.WaitOne();
                 game.MessageList.Add(new Message(Message.MessageType.MenuScreen));
@@ -190,7 +191,7 @@ namespace Bomber_Boing.Screens
             {
                 game.SetDefaultOptionValues();
             }
-            bStorageSelected = true;
+            bOptionsLoaded = true;
         }
     }
 }

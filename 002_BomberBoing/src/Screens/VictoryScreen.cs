@@ -67,8 +67,9 @@ namespace Bomber_Boing.Screens
             viewport.Height = 810;
             bomberSeqs = new AnimSprite[3];
 
-            // Any session still open is disposed as soon as this screen starts.
-            if (game.Session != null)
+            // A client leaves its session as soon as this screen starts; the host keeps it until
+            // Update ends the game.
+            if (game.Session != null && !game.Session.IsHost)
             {
                 game.Session.Dispose();
                 game.Session = null;
