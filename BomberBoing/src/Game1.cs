@@ -521,12 +521,12 @@ namespace Bomber_Boing
                     // Loads stage1 to stage10 into menu slots 10-19. The loop bound equals the
                     // offset, so the thumbs end exactly where menuBomberThumbOffset (20) begins.
                     for (int i = 0; i < menuStageThumbOffset; i++)
-                        menuSprites[(int)menuStageThumbOffset + i] = Content.Load<Texture2D>("Menus/stage" + (i + 1));
+                        menuSprites[menuStageThumbOffset + i] = Content.Load<Texture2D>("Menus/stage" + (i + 1));
 
                     // Loads bomberthumb0 to bomberthumb2 into slots 20-22, which are the last
                     // three of the 23 menu slots.
                     for (int i = 0; i < 3; i++)
-                        menuSprites[(int)menuBomberThumbOffset + i] = Content.Load<Texture2D>("Menus/bomberthumb" + i);
+                        menuSprites[menuBomberThumbOffset + i] = Content.Load<Texture2D>("Menus/bomberthumb" + i);
 
                     // carga de las imágenes de los menúes situadas en los layouts
                     // cargamos el layout en memoria
@@ -596,7 +596,7 @@ namespace Bomber_Boing
             gameScreenBuffer = new RenderTarget2D(graphics.GraphicsDevice, (int)GameScreenSize.Width, (int)GameScreenSize.Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
 
             // salgo si la salida de juego es standard
-            if (graphics.GraphicsDevice.DisplayMode.Height == (int)480 && IsWidescreen)
+            if (graphics.GraphicsDevice.DisplayMode.Height == 480 && IsWidescreen)
             {
                 // si es 480p declaramos el buffer widescreen
                 bufferSDTV = new RenderTarget2D(graphics.GraphicsDevice, graphics.GraphicsDevice.Viewport.Height * 16 / 9, graphics.GraphicsDevice.Viewport.Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
@@ -625,7 +625,7 @@ namespace Bomber_Boing
             gameBufferLocation = new Rectangle(widthViewport - (int)((float)GameScreenSize.Width * fBufferScaleFactor), 0, (int)((float)GameScreenSize.Width * fBufferScaleFactor), (int)((float)GameScreenSize.Height * fBufferScaleFactor));
 
             // iniciamos los sprites
-            sprites = new Texture2D[(int)menuStageThumbOffset];
+            sprites = new Texture2D[(int)SpritesIndex.Count];
             layouts = new Texture2D[(int)LayoutsIndex.Count];
             // Menu slots run 0-9 for fixed images, 10-19 for stage thumbs and 20-22 for bomber
             // thumbs, for 23 slots in all. Changing either offset requires changing this count as
@@ -1027,13 +1027,13 @@ namespace Bomber_Boing
 
             int pos = 0;
 
-            if (Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers.Count > 0)
+            if (Gamer.SignedInGamers.Count > 0)
             {
                 // Walks controllers One to Four and counts only those with a signed-in gamer.
                 // Index selects the n-th signed-in gamer, and null is returned if there are fewer.
                 for (PlayerIndex playerIndex = PlayerIndex.One; playerIndex <= PlayerIndex.Four; ++playerIndex)
                 {
-                    if (Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers[playerIndex] != null)
+                    if (Gamer.SignedInGamers[playerIndex] != null)
                     {
                         // comprobamos si en ese índice hay un gamer válido
                         if (pos == Index)
