@@ -267,11 +267,10 @@ namespace Bomber_Boing.Screens
                 bomberThumbs[i] = game.SpriteMenu[i + 20];
             }
             List<int[]> BombSprite = new List<int[]>();
-            int[] frame;
             int j;
             // The bomb animation has one sequence, frames 0 to 7 at rate 1, on a sheet cut into 4
             // by 2 cells. The 4 columns are why Draw offsets the sprite by Width >> 2.
-            BombSprite.Add(frame = new int[3] { 0, 7, 1});
+            BombSprite.Add(new int[3] { 0, 7, 1});
             bombAnimSprite = new AnimSprite(bombSprite.Width, bombSprite.Height, 4, 2, BombSprite);
             try
             {
@@ -344,7 +343,7 @@ namespace Bomber_Boing.Screens
                         game.Session.Dispose();
                         game.Session = null;
                     }
-                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Start");
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Start");
                     game.JoinInvite = false;
                 }
                 if (game.JoinInvite)
@@ -368,7 +367,7 @@ namespace Bomber_Boing.Screens
                             game.Session.Dispose();
                             game.Session = null;
                         }
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Start");
+                        DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Start");
                     }
 
                     game.JoinInvite = false;
@@ -386,7 +385,7 @@ namespace Bomber_Boing.Screens
             // The selection highlight pulses between alpha 100 and 200. Adding (byte)-1 is 255,
             // which wraps to a decrement. Starting from 200 with +1, the first frame flips the
             // step, so the value runs 199, 198 … 100 and then turns back up.
-            if (optionMarkAlpha == 0xC8 || optionMarkAlpha == 0x64)
+            if (optionMarkAlpha == 200 || optionMarkAlpha == 100)
             {
                 alphaInc *= -1;
             }
@@ -604,7 +603,7 @@ namespace Bomber_Boing.Screens
                             // se han desconectado jugadores
                             game.ErrorCode = Game1.GameErrorCode.SessionEnded;
                             state = State.None;
-                            DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
+                            DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                             if (game.Session != null)
                             {
                                 game.Session.Dispose();
@@ -623,8 +622,7 @@ namespace Bomber_Boing.Screens
                         // GameMode 0 is a world match and is launched from "Main" with option 0.
                         // Any other value, including unset, starts a scenario match using the
                         // scenario number from the session properties.
-                        int? networkProperty = MenuScreen.networkProperties[(int)MenuScreen.SessionProperty.GameMode];
-                        if (networkProperty.GetValueOrDefault() == 0 && networkProperty.HasValue)
+                        if (MenuScreen.networkProperties[(int)MenuScreen.SessionProperty.GameMode] == 0)
                         {
                             szCurrentMenu = "Main";
                             menuOptions["Main"].Options[0].ValueSelected = 0;
@@ -634,7 +632,7 @@ namespace Bomber_Boing.Screens
                             szCurrentMenu = "Scenario Selection";
                             menuOptions["Scenario Selection"].Options[0].ValueSelected = MenuScreen.networkProperties[(int)MenuScreen.SessionProperty.ScenarioSelected].Value;
                         }
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToPlayScreen, null);
+                        DoAction(GameOption.OptionActions.GoToPlayScreen, null);
                         state = State.NetworkBegin;
                     }
                 }
@@ -681,7 +679,7 @@ namespace Bomber_Boing.Screens
                             game.Session = null;
                         }
                         ShowError(Game1.GameErrorCode.SessionTimeout);
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
+                        DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                         state = State.None;
                     }
                 }
@@ -693,7 +691,7 @@ namespace Bomber_Boing.Screens
             {
                 Back();
                 MenuScreen.mainPlayerIndex = null;
-                DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Start");
+                DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Start");
                 return;
             }
             // While the system Guide is open, menu input is ignored, but the session is still
@@ -812,8 +810,7 @@ namespace Bomber_Boing.Screens
                     MenuScreen.networkProperties[1] = 1;// Scenario
                 // A scenario number is attached for anything that is not a world match, so players
                 // searching with the same mode and scenario find this session.
-                int? networkProperty = MenuScreen.networkProperties[1];
-                if (networkProperty.GetValueOrDefault() != 0 || !networkProperty.HasValue)
+                if (MenuScreen.networkProperties[1] != 0)
                     MenuScreen.networkProperties[2] = menuOptions["Network Menu"].Options[2].ValueSelected;
 
                 try
@@ -902,8 +899,7 @@ namespace Bomber_Boing.Screens
                         MenuScreen.networkProperties[1] = (int)GameMode.WorldMatch;
                     else
                         MenuScreen.networkProperties[1] = (int)GameMode.ScenarioMatch;
-                    int? networkProperty = MenuScreen.networkProperties[1];
-                    if (networkProperty.GetValueOrDefault() != 0 || !networkProperty.HasValue)
+                    if (MenuScreen.networkProperties[1] != 0)
                         MenuScreen.networkProperties[2] = menuOptions["Network Menu"].Options[2].ValueSelected;
                 }
 
@@ -933,7 +929,7 @@ namespace Bomber_Boing.Screens
                         {
                             ShowError(Game1.GameErrorCode.SessionNotFound);
                             state = State.None;
-                            DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Network Menu");
+                            DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network Menu");
                         }
                         return;
                     }
@@ -981,7 +977,7 @@ namespace Bomber_Boing.Screens
                     {
                         ShowError(Game1.GameErrorCode.SessionCouldNotJoin);
                         state = State.None;
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Network Menu");
+                        DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network Menu");
                     }
                     return;
                 }
@@ -1062,12 +1058,12 @@ namespace Bomber_Boing.Screens
                 // Two animated bombs frame the highlighted option: one just left of it and one
                 // past its right edge. Width >> 2 is one cell of the 4-column sheet.
                 game.SpriteBatch.Draw(bombSprite,
-                    new Vector2((float)((int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).X - 20 - (bombSprite.Width >> 2)),
-                    (float)((int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).Y - 5)), bombAnimSprite.Frame, Color.White);
+                    new Vector2((int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).X - 20 - (bombSprite.Width >> 2),
+                    (int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).Y - 5), bombAnimSprite.Frame, Color.White);
                 game.SpriteBatch.Draw(bombSprite,
-                    new Vector2((float)((int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).X + 20 -
-                    (bombSprite.Width >> 2) + (int)this.font.MeasureString(this.currentScreen.Options[this.currentScreen.OptionSelected].GetText()).X + 50),
-                    (float)((int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).Y - 5)), bombAnimSprite.Frame, Color.White);
+                    new Vector2((int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).X + 20 -
+                    (bombSprite.Width >> 2) + (int)this.font.MeasureString(this.currentScreen.Options[this.currentScreen.OptionSelected].GetText()).X + 50,
+                    (int)this.currentScreen.Options[this.currentScreen.OptionSelected].GetPosition(this.font, this.viewport.Width).Y - 5), bombAnimSprite.Frame, Color.White);
             }
 
             foreach (GameOption current in this.currentScreen.Options)
@@ -1108,9 +1104,9 @@ namespace Bomber_Boing.Screens
                 {
                     game.SpriteBatch.Draw(stageThumbs[this.currentScreen.Options[0].ValueSelected],
                         new Vector2(464.0f, 185.0f), Color.White);
-                    // The scenario descriptions start at Misc text 3
-                    // (MiscStrings.ScenarioDescription), one entry per scenario value.
-                    int index = 3;
+                    // The scenario descriptions start at Misc text MiscStrings.ScenarioDescription, one
+                    // entry per scenario value.
+                    int index = (int)MiscStrings.ScenarioDescription;
                     Auxfunc.DrawFontOutlinedFull(game.SpriteBatch, font,
                         menuOptions["Misc"].Texts[this.currentScreen.Options[0].ValueSelected + index].Text,
                         menuOptions["Misc"].Texts[this.currentScreen.Options[0].ValueSelected + index].GetPosition(this.font, this.viewport.Width),
@@ -1154,7 +1150,7 @@ namespace Bomber_Boing.Screens
                             Auxfunc.DrawFontOutlinedFull(game.SpriteBatch,
                                 font,
                                 game.Session.AllGamers[i].Gamertag,
-                                XmlContentShared.MenuText.GetPosition(new Vector2(-1.0f, i * 200 + 206), font, viewport.Width, game.Session.AllGamers[i].Gamertag, Auxfunc.FontScale(font, game.Session.AllGamers[i].Gamertag, 800).X),
+                                MenuText.GetPosition(new Vector2(-1.0f, i * 200 + 206), font, viewport.Width, game.Session.AllGamers[i].Gamertag, Auxfunc.FontScale(font, game.Session.AllGamers[i].Gamertag, 800).X),
                                 Color.White, Color.Black, 2, Auxfunc.FontScale(font, game.Session.AllGamers[i].Gamertag, 800));
                         }
                         catch (Exception)
@@ -1162,43 +1158,42 @@ namespace Bomber_Boing.Screens
                         }
                     }
                     // Only a host with exactly two gamers sees the Y prompt, which matches the
-                    // early-start condition in Update. Position 0x2d0, 0x29c is 720, 668 on the
-                    // virtual canvas.
+                    // early-start condition in Update.
                     if (game.Session.AllGamers.Count == 2 && game.Session.IsHost)
                     {
-                        game.SpriteBatch.Draw(xboxControllerButtonY, new Vector2(0x2d0, 0x29c), Color.White);
+                        game.SpriteBatch.Draw(xboxControllerButtonY, new Vector2(720, 668), Color.White);
                         Auxfunc.DrawFontOutlinedFull(game.SpriteBatch, font, menuOptions["Misc"].Texts[(int)MiscStrings.Start].Text,
-                            XmlContentShared.MenuText.GetPosition(new Vector2(820.0f, 688.0f), font, viewport.Width, menuOptions["Misc"].Texts[(int)MiscStrings.Start].Text, Auxfunc.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.Start].Text, 300).X),
-                            Color.White, Color.Black, 2, Auxfunc.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.Start].Text, 0x12c));
+                            MenuText.GetPosition(new Vector2(820.0f, 688.0f), font, viewport.Width, menuOptions["Misc"].Texts[(int)MiscStrings.Start].Text, Auxfunc.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.Start].Text, 300).X),
+                            Color.White, Color.Black, 2, Auxfunc.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.Start].Text, 300));
                     }
                     // The "join now" prompt shows while probing latencies, matching the Y check in
                     // JoinSession.
                     if (!game.Session.IsHost && bFoundSessions && state == State.NetworkSearching &&
                         this.findCounter > 0)
                     {
-                        game.SpriteBatch.Draw(xboxControllerButtonY, new Vector2(0x2d0, 0x29c), Color.White);
+                        game.SpriteBatch.Draw(xboxControllerButtonY, new Vector2(720, 668), Color.White);
                         Auxfunc.DrawFontOutlinedFull(game.SpriteBatch, font, menuOptions["Misc"].Texts[(int)MiscStrings.JoinNow].Text,
-                            XmlContentShared.MenuText.GetPosition(new Vector2(820.0f, 688.0f), font, viewport.Width, menuOptions["Misc"].Texts[(int)MiscStrings.JoinNow].Text, Auxfunc.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.JoinNow].Text, 300).X),
-                            Color.White, Color.Black, 2, Auxfunc.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.JoinNow].Text, 0x12c));
+                            MenuText.GetPosition(new Vector2(820.0f, 688.0f), font, viewport.Width, menuOptions["Misc"].Texts[(int)MiscStrings.JoinNow].Text, Auxfunc.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.JoinNow].Text, 300).X),
+                            Color.White, Color.Black, 2, Auxfunc.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.JoinNow].Text, 300));
                     }
                     if (game.Session.SessionState == NetworkSessionState.Playing)
                     {
                         if (!game.IsWidescreen)
                         {
                             x = 205;
-                            int y = 1235;
-                            game.SpriteBatch.Draw(lets, new Vector2(x + 0x19,
+                            int right = 1235;
+                            game.SpriteBatch.Draw(lets, new Vector2(x + 25,
                                 (viewport.Height >> 1) - lets.Height / 2), Color.White);
-                            game.SpriteBatch.Draw(go, new Vector2(y - 0x19 - go.Width,
+                            game.SpriteBatch.Draw(go, new Vector2(right - 25 - go.Width,
                                 (viewport.Height >> 1) - go.Height / 2), Color.White);
                         }
                         else
                         {
                             x = viewport.X + 50;
-                            int y = viewport.Width - 50;
-                            game.SpriteBatch.Draw(lets, new Vector2(x + 0x19,
+                            int right = viewport.Width - 50;
+                            game.SpriteBatch.Draw(lets, new Vector2(x + 25,
                                 (viewport.Height >> 1) - lets.Height / 2), Color.White);
-                            game.SpriteBatch.Draw(go, new Vector2(y - 0x19 - go.Width,
+                            game.SpriteBatch.Draw(go, new Vector2(right - 25 - go.Width,
                                 (viewport.Height >> 1) - go.Height / 2), Color.White);
                         }
                     }
@@ -1208,17 +1203,17 @@ namespace Bomber_Boing.Screens
             {
                 Auxfunc.DrawFontOutlinedFull(game.SpriteBatch, font, menuOptions["Misc"].Texts[(int)MiscStrings.LocalPlayers].Text,
                     new Vector2(330.0f, 514.0f), Color.White, Color.Black, 2,
-                    XmlContentShared.MenuText.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.LocalPlayers].Text, 380));
+                    MenuText.FontScale(font, menuOptions["Misc"].Texts[(int)MiscStrings.LocalPlayers].Text, 380));
                 try
                 {
                     // With fewer than two local gamers the index access throws, and the catch
                     // simply leaves the missing names undrawn.
                     Auxfunc.DrawFontOutlinedFull(game.SpriteBatch, font, game.LocalGamers[0].Gamertag,
                         new Vector2(330.0f, 562.0f), Color.White, Color.Black, 2,
-                        XmlContentShared.MenuText.FontScale(font, game.LocalGamers[0].Gamertag, 380));
+                        MenuText.FontScale(font, game.LocalGamers[0].Gamertag, 380));
                     Auxfunc.DrawFontOutlinedFull(game.SpriteBatch, font, game.LocalGamers[1].Gamertag,
                         new Vector2(330.0f, 610.0f), Color.White, Color.Black, 2,
-                        XmlContentShared.MenuText.FontScale(font, game.LocalGamers[1].Gamertag, 380));
+                        MenuText.FontScale(font, game.LocalGamers[1].Gamertag, 380));
                 }
                 catch (Exception)
                 {
@@ -1228,7 +1223,7 @@ namespace Bomber_Boing.Screens
             game.SpriteBatch.End();
 
 
-            game.Graphics.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
+            game.Graphics.GraphicsDevice.SetRenderTarget(0, null);
             game.Graphics.GraphicsDevice.DepthStencilBuffer = pastDepthStencil;
 
             game.SpriteBatch.Begin();
@@ -1259,7 +1254,6 @@ namespace Bomber_Boing.Screens
                         }
                         var tempSession = NetworkSession.EndCreate(networkResult);
                         tempSession.Dispose();
-                        tempSession = null;
                     }
                     catch (Exception)
                     {
@@ -1274,7 +1268,7 @@ namespace Bomber_Boing.Screens
                         {
                             System.Threading.Thread.Sleep(1);
                         }
-                        var tempSession = NetworkSession.EndFind(networkResult);
+                        NetworkSession.EndFind(networkResult);
                     }
                     catch (Exception)
                     {
@@ -1356,7 +1350,7 @@ namespace Bomber_Boing.Screens
                         default:
                             return;
                     }
-                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Network");
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network");
                     break;
                 case GameOption.OptionActions.GoToScreenSizeScreen:
                     {
@@ -1464,7 +1458,7 @@ namespace Bomber_Boing.Screens
                                 }
                                 else
                                 {
-                                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Scenario Selection");
+                                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Scenario Selection");
                                 }
                                 break;
                             case "Scenario Selection":
@@ -1482,7 +1476,7 @@ namespace Bomber_Boing.Screens
                         }
                     }
                     break;
-                case global::XmlContentShared.GameOption.OptionActions.Exit:
+                case GameOption.OptionActions.Exit:
                     if (!Guide.IsVisible)
                     {
                         try
@@ -1504,7 +1498,7 @@ namespace Bomber_Boing.Screens
                         }
                     }
                     break;
-                case global::XmlContentShared.GameOption.OptionActions.ChangeStorageDevice:
+                case GameOption.OptionActions.ChangeStorageDevice:
                     if (!Guide.IsVisible)
                     {
                         try
@@ -1516,8 +1510,8 @@ namespace Bomber_Boing.Screens
                         }
                     }
                     break;
-                case global::XmlContentShared.GameOption.OptionActions.BuyGame:
-                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
+                case GameOption.OptionActions.BuyGame:
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                     if (!Guide.IsVisible)
                     {
                         try
@@ -1530,10 +1524,10 @@ namespace Bomber_Boing.Screens
                         }
                     }
                     break;
-                case global::XmlContentShared.GameOption.OptionActions.SignIn:
+                case GameOption.OptionActions.SignIn:
                     if (szCurrentMenu != "Network Menu")
                     {
-                        DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
+                        DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                     }
                     if (!Guide.IsVisible)
                     {
@@ -1648,12 +1642,9 @@ namespace Bomber_Boing.Screens
             int? exitChoice = Guide.EndShowMessageBox(result);
             if (exitChoice.HasValue)
             {
-                int? choice;
-                choice = exitChoice;
-
                 // Button 1 is the second label. The labels are NoYes then NoYes+1, so only the
                 // second choice exits, and cancelling returns null.
-                if (choice.GetValueOrDefault() == 1 && choice.HasValue)
+                if (exitChoice == 1)
                 {
                     this.game.Exit();
                 }
@@ -1725,7 +1716,7 @@ namespace Bomber_Boing.Screens
                 netprop = new NetworkSessionProperties();
             }
 
-            string gt = new string(gamertag.ToCharArray());
+            string gt = gamertag;
             while (gt == "")
             {
                 gt += '\0';
@@ -1746,11 +1737,11 @@ namespace Bomber_Boing.Screens
 
             for (int i = 0; i < gt.Length; i += 4)
             {
-                netprop[(i >> 2) + index] = (int)(
-                        (gt.ToCharArray()[i] << 24) +
-                    (gt.ToCharArray()[i + 1] << 16) +
-                    (gt.ToCharArray()[i + 2] << 8) +
-                    (gt.ToCharArray()[i + 3]));
+                netprop[(i >> 2) + index] =
+                        (gt[i] << 24) +
+                    (gt[i + 1] << 16) +
+                    (gt[i + 2] << 8) +
+                    gt[i + 3];
             }
         }
 
@@ -1769,7 +1760,7 @@ namespace Bomber_Boing.Screens
                 game.Session.Dispose();
                 game.Session = null;
                 game.SetPresenceMode(GamerPresenceMode.AtMenu);
-                DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Network Menu");
+                DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Network Menu");
                 state = State.None;
             }
             else if (szCurrentMenu == "Options")
@@ -1787,7 +1778,7 @@ namespace Bomber_Boing.Screens
                 }
                 else
                 {
-                    DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
+                    DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                     state = State.None;
                 }
             }
@@ -1810,7 +1801,7 @@ namespace Bomber_Boing.Screens
                         game.PlayerControllers.Add(playerControllersCurrent[i]);
                     }
                 }
-                DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Options");
+                DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Options");
                 state = State.None;
             }
             else if (szCurrentMenu == "Start")
@@ -1820,7 +1811,7 @@ namespace Bomber_Boing.Screens
             }
             else
             {
-                DoAction(global::XmlContentShared.GameOption.OptionActions.GoToMenuScreenLayout, "Main");
+                DoAction(GameOption.OptionActions.GoToMenuScreenLayout, "Main");
                 state = State.None;
             }
         }
