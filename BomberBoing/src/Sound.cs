@@ -75,9 +75,8 @@ namespace Bomber_Boing
             return soundBank.GetCue(cueName);
         }
 
-        public void PlaySound(string soundName, int Pan)
+        public void PlaySound(string soundName, int pan)
         {
-            int pan = Pan;
             //Bounds Check
             if (pan < -100)
             {
@@ -89,7 +88,7 @@ namespace Bomber_Boing
             }
             // Pan is placed on the emitter's X axis at a fixed depth in front of the listener, so
             // the engine's 3D mixing gives left/right balance.
-            emitter.Position = new Vector3((float)pan, 0.0f, -25.0f);
+            emitter.Position = new Vector3(pan, 0.0f, -25.0f);
             soundBank.PlayCue(soundName, listener, emitter);
         }
 
@@ -117,48 +116,48 @@ namespace Bomber_Boing
             switch (mode)
             {
                 case PlayMusicMode.Stop:
-                    // Index 0 is the main track; the mode value is reused as that index.
-                    // AsSecondary has no case and only starts music when none is playing.
-                    if (music[(int)PlayMusicMode.Stop] != null)
+                    // Index 0 is the main track. AsSecondary has no case and only starts music
+                    // when none is playing.
+                    if (music[0] != null)
                     {
-                        music[(int)PlayMusicMode.Stop].Stop(AudioStopOptions.Immediate);
+                        music[0].Stop(AudioStopOptions.Immediate);
                         // The cue only reports stopped after the engine updates, so this
                         // busy-waits until then, blocking the caller.
-                        while(!music[(int)PlayMusicMode.Stop].IsStopped)
+                        while(!music[0].IsStopped)
                         {
                             // Para parar la música tenemos que esperar a que se pare pausando todo
                             // hasta confirmar que está parada esperando 1ms y actualizando de nuevo el audioEngine
                             audioEngine.Update();
                             Thread.Sleep(1);
                         }
-                        music[(int)PlayMusicMode.Stop].Dispose();
-                        music[(int)PlayMusicMode.Stop] = null;
+                        music[0].Dispose();
+                        music[0] = null;
                     }
                     break;
 
                 case PlayMusicMode.StopIfDifferent:
-                    if (music[(int)PlayMusicMode.Stop] != null && music[(int)PlayMusicMode.Stop].Name != musicName)
+                    if (music[0] != null && music[0].Name != musicName)
                     {
-                        music[(int)PlayMusicMode.Stop].Stop(AudioStopOptions.Immediate);
-                        while (!music[(int)PlayMusicMode.Stop].IsStopped)
+                        music[0].Stop(AudioStopOptions.Immediate);
+                        while (!music[0].IsStopped)
                         {
                             // Para parar la música tenemos que esperar a que se pare pausando todo
                             // hasta confirmar que está parada esperando 1ms y actualizando de nuevo el audioEngine
                             audioEngine.Update();
                             Thread.Sleep(1);
                         }
-                        music[(int)PlayMusicMode.Stop].Dispose();
-                        music[(int)PlayMusicMode.Stop] = null;
+                        music[0].Dispose();
+                        music[0] = null;
                     }
                     break;
             }
 
             // When the same track is already running under StopIfDifferent, nothing restarts.
-            if (music[(int)PlayMusicMode.Stop] == null)
+            if (music[0] == null)
             {
-                music[(int)PlayMusicMode.Stop] = musicSoundBank.GetCue(musicName);
+                music[0] = musicSoundBank.GetCue(musicName);
                 // Waits, blocking, until the streamed cue is prepared before Play.
-                while (!music[(int)PlayMusicMode.Stop].IsPrepared)
+                while (!music[0].IsPrepared)
                 {
                     //Para reproducir la cue tenemos que hacer el mismo procedimiento anterior
                     audioEngine.Update();
@@ -166,7 +165,7 @@ namespace Bomber_Boing
                 }
                 try
                 {
-                    music[(int)PlayMusicMode.Stop].Play();
+                    music[0].Play();
                 }
                 catch
                 {
