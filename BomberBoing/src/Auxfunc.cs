@@ -138,7 +138,7 @@ namespace Bomber_Boing
         {
             // The cast to int truncates before the shift, so the result is always even; PlaySound
             // later clamps anything beyond -100..100.
-            return ((int)((float)(position - (1440 / 2)) / 1440 * scale)) << 1;
+            return ((int)((float)(position - (Stage.StageSize.Width / 2)) / Stage.StageSize.Width * scale)) << 1;
         }
 
         /// <summary>

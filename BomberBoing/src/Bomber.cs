@@ -624,7 +624,7 @@ namespace Bomber_Boing
             }
 
             // Check if a bomber has died
-            if (position.Y > 1080 && !bVirtual)
+            if (position.Y > Stage.StageSize.Height && !bVirtual)
             {
                 msgList.Add(new InGameNetworkMessage(InGameNetworkMessage.MessageType.BomberDead, (Byte)bomberIndex));
                 this.bAlive = false;
@@ -663,7 +663,7 @@ namespace Bomber_Boing
             // some value linked to a tile in a grid of 45x45
             int tilex, tiley;
 
-            int toReturn = new Int32();
+            int toReturn;
 
             // Add half the width of the bomber, because the position is taken from its center
             tilex = Stage.CorrectPositionX(position.X + ((int)BomberSize.Width >> 1));
@@ -688,7 +688,7 @@ namespace Bomber_Boing
         {
             int tilex, tiley;
 
-            int toReturn = new Int32();
+            int toReturn;
 
             // Add half the width of the bomber, because the position is taken from its center
             tilex = Stage.CorrectPositionX(position.X + ((int)BomberSize.Width >> 1));

@@ -28,8 +28,8 @@ namespace Bomber_Boing
             // added to get screen coordinates.
             return Collide(new Rectangle((int)bomber.Position.X + bomber.RectCollide.X,
                                                 (int)bomber.Position.Y + bomber.RectCollide.Y,
-                                                (int)bomber.RectCollide.Width,
-                                                (int)bomber.RectCollide.Height),
+                                                bomber.RectCollide.Width,
+                                                bomber.RectCollide.Height),
                                                 explosion.Collision);
         }
 

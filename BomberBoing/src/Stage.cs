@@ -206,7 +206,7 @@ namespace Bomber_Boing
             // spawns one tile (45 px) above the top, somewhere across the 1440 px width.
             if (stageNumber == 8 && (screen.MeteorList.Count < 1 || random.Next(1, 101) == 1))
             {
-                Vector2 position = new Vector2(random.Next(0, 1441), -45);
+                Vector2 position = new Vector2(random.Next(0, StageSize.Width + 1), -45);
                 // The ID goes with the meteor message so host and clients can refer to the same
                 // meteor.
                 uint id = GetID();
@@ -226,7 +226,7 @@ namespace Bomber_Boing
                 {
                     floor[posX, posY] = 0;
                     screen.ScreenGame.Sound.PlaySound("taladro"
-                        , Auxfunc.ComputePan((int)posX * 45 - (720), 100));
+                        , Auxfunc.ComputePan(posX * 45 - (720), 100));
                     byte[] data = { (byte)posX, (byte)posY };
                     msgList.Add(new InGameNetworkMessage(InGameNetworkMessage.MessageType.FloorRemove, data));
                 }
@@ -445,11 +445,11 @@ namespace Bomber_Boing
             float x = posX;
             if (x < 0.0f)
             {
-                x += 1440.0f;
+                x += StageSize.Width;
             }
-            else if (x >= 1440.0f)
+            else if (x >= StageSize.Width)
             {
-                x -= 1440.0f;
+                x -= StageSize.Width;
             }
             return ((int)x);
         }
@@ -464,9 +464,9 @@ namespace Bomber_Boing
             {
                 y = 0.0f;
             }
-            else if (y >= 1080.0f)
+            else if (y >= StageSize.Height)
             {
-                y = 1080.0f - 1;
+                y = StageSize.Height - 1;
             }
             return ((int)y);
         }
