@@ -10,7 +10,7 @@ using Xunit;
 namespace BomberBoing.Tests
 {
     /// <summary>
-    /// The rules that the jobs rest on: stages, bombers, bombs, the round ranking and the menu types.
+    /// The rules that the game rests on: stages, bombers, bombs, the round ranking and the menu types.
     /// </summary>
     public class RuleTests
     {
