@@ -7,6 +7,7 @@ using System.Reflection;
 using Bomber_Boing;
 using Bomber_Boing.Screens;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 using GamePad = Game::Microsoft.Xna.Framework.Input.GamePad;
@@ -151,6 +152,8 @@ namespace BomberBoing.Tests
 
         public void Dispose()
         {
+            // the guide is one for the process: a dialog left open would keep the next game's boxes from showing
+            Until(() => !Guide.IsVisible);
             // only one game runs in a real process: the next test's game gets the invites
             Microsoft.Xna.Framework.Net.NetworkSession.InviteAccepted -= Game.NetworkSession_InviteAccepted;
             if (Game.Session != null)
